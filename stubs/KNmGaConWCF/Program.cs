@@ -114,7 +114,7 @@ namespace KNmGaConWCF
         public object AS_DataRequest(string ProviderName, object[] Data)
         {
             ValidaSesion();
-            return ProviderName + ":" + string.Join(",", Data);
+            return ProviderName + ":" + string.Join(",", Data.Select(d => d.ToString()));
         }
 
         public object AS_GetProviderNames()
