@@ -107,6 +107,7 @@ namespace KNmGaConWCF
             object datos;
             Proveedores.TryGetValue(ProviderName, out datos);
             RecsOut = datos == null ? 0 : 1;
+            // OwnerData vuelve con el comando y los parámetros tal como llegaron
             OwnerData = CommandText.Trim() + "(" + string.Join(",", Params) + ")";
             return datos;
         }
