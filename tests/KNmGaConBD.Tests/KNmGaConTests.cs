@@ -70,6 +70,9 @@ namespace KNmGaConBD.Tests
 
             Assert.Equal(1, con.ProgramLogin(new object[] { "", "clave" }, out datos, out error));
             Assert.Equal("Usuario no informado", error);
+
+            ReiniciarServidor();
+            Assert.Equal(1, con.ProgramLogin(new object[] { "admin", "clave" }, out datos, out error));
         }
 
         [Fact]
