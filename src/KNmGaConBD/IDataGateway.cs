@@ -7,7 +7,7 @@ namespace KNmGaConBD
     [Guid("7D11A44E-CF74-4332-9043-5ECDEF243410")]
     public interface IDataGateway
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);

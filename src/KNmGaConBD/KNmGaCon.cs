@@ -19,15 +19,15 @@ namespace KNmGaConBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
  
         public KNmGaCon()
         {
         }
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -35,11 +35,11 @@ namespace KNmGaConBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com  = new ServiceWrapper<KNmGaConBD.ServiceReference.IKNmGaConWCF>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            com  = new ServiceWrapper<KNmGaConBD.ServiceReference.IKNmGaConWCF>(pStServidor, pStPuerto).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
