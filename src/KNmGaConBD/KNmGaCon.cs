@@ -439,8 +439,7 @@ namespace KNmGaConBD
             try
             {
                 object[] p_data_in1 = (object[])pDataIN;
-                int ret = this.com.GenerarRMT(p_data_in1);
-                return ret;
+                return this.com.GenerarRMT(p_data_in1);
             }
             catch (System.ServiceModel.FaultException ex)
             {
